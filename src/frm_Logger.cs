@@ -1685,11 +1685,10 @@ namespace LANNOTRA
         }
 
         /// <summary>
-        /// The command list is replaced before the dialog is shown.
+        /// The command list is replaced only when the chosen file holds commands.
         /// </summary>
         private void btnLoad_Click(object sender, EventArgs e)
         {
-            loggerList = new List<LogPattern>();
             OpenFileDialog openFileDialog1 = new OpenFileDialog();
             openFileDialog1.InitialDirectory = FileUtil.GetAppPath() + "cmd_config\\";
             string appPath = FileUtil.GetAppPath() + "cmd_config\\";            
@@ -1713,6 +1712,7 @@ namespace LANNOTRA
                 // skipped.
                 if (cfgList.Count > 1)
                 {
+                    loggerList = new List<LogPattern>();
                     this.lstCmd.Items.Clear();
                     foreach (string dataLine in cfgList)
                     {
@@ -2094,7 +2094,7 @@ namespace LANNOTRA
             // After a change, the whole list is written again to the current config location.
             if (configPath != string.Empty)
             {
-                this.SaveCmdConfig(configPath, configFile);
+                this.SaveCmdConfig(configPath, configFile + ".csv");
             }
             this.btnModify.Enabled = false;
         }
