@@ -1587,6 +1587,7 @@ namespace LANNOTRA
             {
                 this.fPattern.useLog.Flush();
                 this.fPattern.useLog.Close();
+                fileClosed = true;
             }
             try
             {

@@ -119,7 +119,7 @@ namespace LANNOTRA
         /// <summary>The host's folder, with a trailing separator.</summary>
         public static string GetAppPath()
         {
-            return AppDomain.CurrentDomain.BaseDirectory;
+            return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
         }
 
         public static void MKDir(string path)

@@ -9,7 +9,7 @@ namespace LoggerTests
 {
     /// <summary>
     /// A shown dialog on the example host's modules, with "COMn" in its port boxes as Windows CE
-    /// lists them, and a fresh folder for the files a test writes.
+    /// lists them, and a fresh folder for the config files a test writes.
     /// </summary>
     public abstract class DialogTests : IDisposable
     {
@@ -25,6 +25,9 @@ namespace LoggerTests
             Wiring.Modules.Add(new CIO { usePort = 2, netAddress = 2, useBaudrate = 6, useChecksum = 1, module = { ID = "7017" } });
             Wiring.Modules.Add(new CIO { usePort = 1, slotLocate = 1, useBaudrate = 10, module = { ID = "87017" } });
             Wiring.Modules.Add(new CIO { usePort = 1, slotLocate = 2, useBaudrate = 10, module = { ID = "87024" } });
+            // The current config file, as Save or Load leaves it on Windows CE: folder and name.
+            Ui.Set(typeof(frm_Logger), "configPath", folder);
+            Ui.Set(typeof(frm_Logger), "configFile", "cfg");
             dialog.Show();
             foreach (string box in new[] { "cboComport", "cboClientPort" })
             {
@@ -54,8 +57,8 @@ namespace LoggerTests
 
         public void Dispose()
         {
-            dialog.Close();
-            dialog.Dispose();
+            if (!dialog.IsDisposed)
+                dialog.Close();
             Directory.Delete(folder, true);
         }
     }

@@ -100,9 +100,6 @@ namespace LoggerTests
         [Fact]
         public void ModifyRewritesTheCommandAndTheCurrentConfigFile()
         {
-            // The current config file, as Save or Load leaves it on Windows CE: folder and name.
-            Ui.Set(typeof(frm_Logger), "configPath", folder);
-            Ui.Set(typeof(frm_Logger), "configFile", "modified");
             AddCommand("COM2", "$01M", "!017060");
             AddCommand("COM2", "$02M", "!027017");
             Control<ListBox>("lstCmd").SelectedIndex = 1;
@@ -114,7 +111,7 @@ namespace LoggerTests
             Assert.Equal("$022", Commands[1].cmdPtn.originalCmd);
             Assert.Equal("[1]$022==>!02000640", Control<ListBox>("lstCmd").Items[1]);
             Assert.False(Control<Button>("btnModify").Enabled);
-            string[] saved = File.ReadAllLines(folder + "modified.csv");
+            string[] saved = File.ReadAllLines(folder + "cfg.csv");
             Assert.Equal(3, saved.Length);
             Assert.Contains(",$022,!02000640,", saved[2]);
         }
