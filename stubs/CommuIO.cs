@@ -68,7 +68,6 @@ namespace IO
             else
                 response = "?" + address;
             recDataLen = (short)response.Length;
-            cmd.rec = response;
             return 0;
         }
 
