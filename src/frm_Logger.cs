@@ -446,6 +446,8 @@ namespace LANNOTRA
             this.cboBaudrate.TabIndex = 115;
 
             this.cboProtocol.Items.Add("DCON");
+            this.cboProtocol.Items.Add("RTU");
+            this.cboProtocol.Items.Add("ASCII");
             this.cboProtocol.Location = new System.Drawing.Point(254, 30);
             this.cboProtocol.Name = "cboProtocol";
             this.cboProtocol.Size = new System.Drawing.Size(109, 23);
@@ -1332,11 +1334,17 @@ namespace LANNOTRA
                                     catch (Exception ModbusException)
                                     {
                                         // A Modbus command string that cannot be turned into bytes
-                                        // ends runMonitor at once. The log file closing and report
-                                        // list update at the end of this method are then not
+                                        // ends runMonitor at once, so the log file is closed here.
+                                        // The report list update at the end of this method is not
                                         // reached.
                                         EventCenter.Raise("Command String Format Error", ModbusException.Message);
                                         IOAPI.uart_Close(port);
+                                        if (!fileClosed)
+                                        {
+                                            this.fPattern.useLog.Flush();
+                                            this.fPattern.useLog.Close();
+                                            fileClosed = true;
+                                        }
                                         return;
                                     }
                                     Byte[] recBytes = new Byte[1024];
@@ -1624,7 +1632,7 @@ namespace LANNOTRA
             if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
                 string fileName = saveFileDialog.FileName;
-                string[] path = fileName.Split('\\');                
+                string[] path = fileName.Split('\\', '/');                
                 string file = path[path.Length - 1];
                 appPath = string.Empty;
                 for (int i = 0; i < path.Length - 1; i++)
@@ -1697,7 +1705,7 @@ namespace LANNOTRA
             
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                string[] path = openFileDialog1.FileName.Split('\\');
+                string[] path = openFileDialog1.FileName.Split('\\', '/');
                 configFile = path[path.Length - 1];
                 // Only the text before the first dot is kept, and the file read is always that
                 // name plus ".csv".

@@ -193,16 +193,24 @@ namespace LoggerTests
             File.WriteAllLines(folder + "modbus.csv", new[]
             {
                 "COM,Protocol,Baudrate,DataFormat,Checksum,Address,Slot,Timeout(ms),Timespan(ms),SendCmd,ComparedStr,ComparedMode",
-                "COM2,DCON,115200,N81,0,1,-1,100,100,$01M,!017060,Full Match,",
                 "COM2,RTU,115200,N81,0,1,-1,100,100,01 03 00 00 00 02,01 03 04 00 00 00 00,Full Match,",
                 "COM2,RTU,115200,N81,0,1,-1,100,100,01 03 zz,,Full Match,"
             });
             Ui.Answer(() => Ui.Click(dialog, "btnLoad_Click"), folder + "modbus.csv");
+            Assert.Equal("RTU", Control<ComboBox>("cboProtocol").Text);
 
             List<string> shown = Ui.Answer(() => Ui.Click(dialog, "btnStart_Click"));
 
             Assert.Equal(new[] { "COM2", "01 03 00 00 00 02", "01 03 04 00 00 00 00", "01 03 04 00 00 00 00", "True", "1", "0", "0" },
-                Without(Rows()[1], 4));
+                Without(Rows()[0], 4));
+            Assert.EndsWith(": Command String Format Error", Assert.Single(shown));
+
+            shown = Ui.Answer(() =>
+            {
+                Ui.Click(dialog, "btnStop_Click");
+                Ui.Click(dialog, "btnStart_Click");
+            });
+
             Assert.EndsWith(": Command String Format Error", Assert.Single(shown));
         }
 

@@ -25,7 +25,8 @@ namespace LoggerTests
             Wiring.Modules.Add(new CIO { usePort = 2, netAddress = 2, useBaudrate = 6, useChecksum = 1, module = { ID = "7017" } });
             Wiring.Modules.Add(new CIO { usePort = 1, slotLocate = 1, useBaudrate = 10, module = { ID = "87017" } });
             Wiring.Modules.Add(new CIO { usePort = 1, slotLocate = 2, useBaudrate = 10, module = { ID = "87024" } });
-            // The current config file, as Save or Load leaves it on Windows CE: folder and name.
+            // Start writes the file options beside the current config file, which is static: each
+            // test names its own, as Save or Load would.
             Ui.Set(typeof(frm_Logger), "configPath", folder);
             Ui.Set(typeof(frm_Logger), "configFile", "cfg");
             dialog.Show();

@@ -100,8 +100,13 @@ namespace LoggerTests
         [Fact]
         public void ModifyRewritesTheCommandAndTheCurrentConfigFile()
         {
-            AddCommand("COM2", "$01M", "!017060");
-            AddCommand("COM2", "$02M", "!027017");
+            File.WriteAllLines(folder + "listed.csv", new[]
+            {
+                "COM,Protocol,Baudrate,DataFormat,Checksum,Address,Slot,Timeout(ms),Timespan(ms),SendCmd,ComparedStr,ComparedMode",
+                "COM2,DCON,115200,N81,0,1,-1,200,200,$01M,!017060,Full Match,",
+                "COM2,DCON,9600,N81,1,2,-1,200,200,$02M,!027017,Full Match,"
+            });
+            Ui.Answer(() => Ui.Click(dialog, "btnLoad_Click"), folder + "listed.csv");
             Control<ListBox>("lstCmd").SelectedIndex = 1;
 
             Control<TextBox>("txtSendCmd").Text = "$022";
@@ -111,7 +116,7 @@ namespace LoggerTests
             Assert.Equal("$022", Commands[1].cmdPtn.originalCmd);
             Assert.Equal("[1]$022==>!02000640", Control<ListBox>("lstCmd").Items[1]);
             Assert.False(Control<Button>("btnModify").Enabled);
-            string[] saved = File.ReadAllLines(folder + "cfg.csv");
+            string[] saved = File.ReadAllLines(folder + "listed.csv");
             Assert.Equal(3, saved.Length);
             Assert.Contains(",$022,!02000640,", saved[2]);
         }
