@@ -1065,7 +1065,7 @@ namespace LANNOTRA
                         this.cboComport.SelectedIndex = fmtIndex;
                     }
                 }                
-                if (fmtIndex == -1)
+                if (this.cboComport.Items.IndexOf("COM" + logPtn.io.usePort.ToString()) == -1)
                 {
                     MessageBox.Show("Can not find COM" + logPtn.io.usePort.ToString(), "Error");
                 }
@@ -1221,7 +1221,7 @@ namespace LANNOTRA
             bool isRspExpect = false;            
             string filepath = string.Empty;
             
-            int logedListIndex = -1;
+            int logedListIndex = this.cboReportList.Items.Count - 1;
             string appPath = FileUtil.GetAppPath() + "log_report\\";
             string logHeader = "Time,Command Index,COM,Command,Response Data,Compared Data,Response Time,Compare Mode,Result,Send Count,Compared Error Count,Timeout Count";
 
@@ -1288,7 +1288,9 @@ namespace LANNOTRA
                         logStr += i.ToString() + ",";
                         curTicks = ht.Value;                        
                         ptn.preTicks = ht.Value;
-                        ptn.finished = false;
+                        // A command with span -1 (send only one time) goes out on the first pass
+                        // alone; on later passes it starts as finished.
+                        ptn.finished = ptn.nextCmdTicks == -1 && ptn.sendLoopCnt > 0;
                         // spanTicks is compared directly with differences of ht.Value, so
                         // nextCmdTicks must be in the same unit as the HiResTimer value.
                         spanTicks = ptn.nextCmdTicks;
@@ -1296,7 +1298,7 @@ namespace LANNOTRA
                         // once, and the loop then spins until spanTicks has passed since curTicks.
                         // The UI is not pumped while it spins, so Stop, Pause and closing wait
                         // until the span ends. With a span of -1 the loop ends right after the
-                        // single send.
+                        // single send, or at once when it is finished.
                         do
                         {
                             if (!ptn.finished)
@@ -1334,11 +1336,11 @@ namespace LANNOTRA
                                     catch (Exception ModbusException)
                                     {
                                         // A Modbus command string that cannot be turned into bytes
-                                        // ends runMonitor at once, so the log file is closed here.
-                                        // The report list update at the end of this method is not
-                                        // reached.
+                                        // stops the run at once, as Stop does, and the log file is
+                                        // closed here. The report list update at the end of this
+                                        // method is not reached.
                                         EventCenter.Raise("Command String Format Error", ModbusException.Message);
-                                        IOAPI.uart_Close(port);
+                                        this.btnStop_Click(this, EventArgs.Empty);
                                         if (!fileClosed)
                                         {
                                             this.fPattern.useLog.Flush();
@@ -1387,9 +1389,8 @@ namespace LANNOTRA
                                     else if (ptn.compareMode == 1)
                                     {
                                         // In length mode comparedStr must hold a decimal integer.
-                                        // Any other text makes Convert.ToInt32 throw a
-                                        // FormatException inside the run loop.
-                                        if (response.Length == Convert.ToInt32(ptn.comparedStr))
+                                        // Any other text counts as a mismatch.
+                                        if (int.TryParse(ptn.comparedStr, out int cmpLength) && response.Length == cmpLength)
                                         {
                                             isRspExpect = true;
                                         }
@@ -2050,6 +2051,7 @@ namespace LANNOTRA
                 else
                 {
                     logPtn.io.slotLocate = -1;
+                    logPtn.io.netAddress = (short)this.cboSlotList.SelectedIndex;
                 }
 
                 if (this.cboProtocol.SelectedIndex > 1)

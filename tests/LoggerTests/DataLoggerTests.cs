@@ -71,8 +71,11 @@ namespace LoggerTests
             Control<ComboBox>("cboChecksum").SelectedIndex = 1;
             Control<ComboBox>("cboCmpMode").SelectedIndex = 1;
             AddCommand("COM2", "$02M", "7");
+            AddCommand("COM2", "$02M", "Input Data Length");
             Control<ComboBox>("cboCmpMode").SelectedIndex = 3;
             AddCommand("COM2", "$05M", "");
+            Control<ComboBox>("cboSpan").SelectedIndex = 12;
+            AddCommand("COM2", "$02M", "");
 
             Run(1000);
 
@@ -83,7 +86,9 @@ namespace LoggerTests
             Assert.Equal(new[] { "COM2", "$01M", "!017060", "!019999", "False", sent, sent, "0" }, Without(rows[1], 4));
             Assert.Equal(new[] { "COM2", "$01M", "!017060", "7060", "True", sent, "0", "0" }, Without(rows[2], 4));
             Assert.Equal(new[] { "COM2", "$02M", "!027017", "7", "True", sent, "0", "0" }, Without(rows[3], 4));
-            Assert.Equal(new[] { "COM2", "$05M", "Timeout Error", "", "False", sent, "0", sent }, Without(rows[4], 4));
+            Assert.Equal(new[] { "COM2", "$02M", "!027017", "Input Data Length", "False", sent, sent, "0" }, Without(rows[4], 4));
+            Assert.Equal(new[] { "COM2", "$05M", "Timeout Error", "", "False", sent, "0", sent }, Without(rows[5], 4));
+            Assert.Equal(new[] { "COM2", "$02M", "!027017", "", "True", "1", "0", "0" }, Without(rows[6], 4));
         }
 
         [Fact]

@@ -109,6 +109,8 @@ namespace LoggerTests
             Ui.Answer(() => Ui.Click(dialog, "btnLoad_Click"), folder + "listed.csv");
             Control<ListBox>("lstCmd").SelectedIndex = 1;
 
+            Control<ComboBox>("cboClientPort").SelectedIndex = 1;
+            Control<ComboBox>("cboSlotList").SelectedIndex = 27;
             Control<TextBox>("txtSendCmd").Text = "$022";
             Control<TextBox>("txtCmpResponse").Text = "!02000640";
             Ui.Click(dialog, "btnModify_Click");
@@ -118,7 +120,7 @@ namespace LoggerTests
             Assert.False(Control<Button>("btnModify").Enabled);
             string[] saved = File.ReadAllLines(folder + "listed.csv");
             Assert.Equal(3, saved.Length);
-            Assert.Contains(",$022,!02000640,", saved[2]);
+            Assert.Equal("COM2,DCON,9600,N81,1,1B,-1,200,200,$022,!02000640,Full Match,", saved[2]);
         }
 
         [Fact]
