@@ -54,7 +54,7 @@ namespace LANNOTRA
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.TabControl tbDataLogger;
         private System.Windows.Forms.TabPage tbEditPage;
-        private System.Windows.Forms.TabPage tbLgger;
+        private System.Windows.Forms.TabPage tbLogger;
         private System.Windows.Forms.CheckBox ckLogToFile;
         private System.Windows.Forms.CheckBox ckErrorOnly;
         private System.Windows.Forms.Button btnStop;
@@ -66,7 +66,7 @@ namespace LANNOTRA
         private System.Windows.Forms.Button btnLoad;
         private System.Windows.Forms.OpenFileDialog opDlg;
         private System.Windows.Forms.SaveFileDialog svDlg;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label lbCmpMode;
         private System.Windows.Forms.ComboBox cboCmpMode;
         private System.Windows.Forms.Label lbCmp;
         private System.Windows.Forms.Label lbSendCmd;
@@ -131,7 +131,7 @@ namespace LANNOTRA
             // Subscribing
             EventCenter.doConfigEvent += new EventCenter.ConfigEventHandler(OnConfigEvent);
             EventCenter.ExceptionEvent += new EventCenter.ExceptionHandler(OnExceptionMessage);
-            EventCenter.SearchingEvent += new EventCenter.SearchingProgressHandler(OnSearchChagneEvent);
+            EventCenter.SearchingEvent += new EventCenter.SearchingProgressHandler(OnSearchChangeEvent);
             EventCenter.FindIOEvent += new EventCenter.IOFoundEventHandler(OnSearchEvent);
 
             InitializeComponent();
@@ -159,7 +159,7 @@ namespace LANNOTRA
             this.cboSlotList = new System.Windows.Forms.ComboBox();
             this.btnModify = new System.Windows.Forms.Button();
             this.lbAA = new System.Windows.Forms.Label();
-            this.label3 = new System.Windows.Forms.Label();
+            this.lbCmpMode = new System.Windows.Forms.Label();
             this.cboCmpMode = new System.Windows.Forms.ComboBox();
             this.lbCmp = new System.Windows.Forms.Label();
             this.lbSendCmd = new System.Windows.Forms.Label();
@@ -185,7 +185,7 @@ namespace LANNOTRA
             this.btnRemove = new System.Windows.Forms.Button();
             this.btnAdd = new System.Windows.Forms.Button();
             this.lstCmd = new System.Windows.Forms.ListBox();
-            this.tbLgger = new System.Windows.Forms.TabPage();
+            this.tbLogger = new System.Windows.Forms.TabPage();
             this.button1 = new System.Windows.Forms.Button();
             this.LV = new System.Windows.Forms.ListView();
             this.clmCOM = new System.Windows.Forms.ColumnHeader();
@@ -218,12 +218,12 @@ namespace LANNOTRA
             this.inputPanel1 = new Microsoft.WindowsCE.Forms.InputPanel(this.components);
             this.tbDataLogger.SuspendLayout();
             this.tbEditPage.SuspendLayout();
-            this.tbLgger.SuspendLayout();
+            this.tbLogger.SuspendLayout();
             this.tbAbout.SuspendLayout();
             this.SuspendLayout();
 
             this.tbDataLogger.Controls.Add(this.tbEditPage);
-            this.tbDataLogger.Controls.Add(this.tbLgger);
+            this.tbDataLogger.Controls.Add(this.tbLogger);
             this.tbDataLogger.Controls.Add(this.tbAbout);
             this.tbDataLogger.Location = new System.Drawing.Point(3, 1);
             this.tbDataLogger.Name = "tbDataLogger";
@@ -239,7 +239,7 @@ namespace LANNOTRA
             this.tbEditPage.Controls.Add(this.cboSlotList);
             this.tbEditPage.Controls.Add(this.btnModify);
             this.tbEditPage.Controls.Add(this.lbAA);
-            this.tbEditPage.Controls.Add(this.label3);
+            this.tbEditPage.Controls.Add(this.lbCmpMode);
             this.tbEditPage.Controls.Add(this.cboCmpMode);
             this.tbEditPage.Controls.Add(this.lbCmp);
             this.tbEditPage.Controls.Add(this.lbSendCmd);
@@ -342,10 +342,10 @@ namespace LANNOTRA
             this.lbAA.Size = new System.Drawing.Size(90, 23);
             this.lbAA.Text = "Slot Index";
 
-            this.label3.Location = new System.Drawing.Point(119, 295);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(117, 20);
-            this.label3.Text = "Compare Mode";
+            this.lbCmpMode.Location = new System.Drawing.Point(119, 295);
+            this.lbCmpMode.Name = "lbCmpMode";
+            this.lbCmpMode.Size = new System.Drawing.Size(117, 20);
+            this.lbCmpMode.Text = "Compare Mode";
 
             this.cboCmpMode.Items.Add("Full Match");
             this.cboCmpMode.Items.Add("Data Length (Without CR)");
@@ -510,25 +510,25 @@ namespace LANNOTRA
             this.lstCmd.TabIndex = 14;
             this.lstCmd.SelectedIndexChanged += new System.EventHandler(this.lstCmd_SelectedIndexChanged);
 
-            this.tbLgger.Controls.Add(this.button1);
-            this.tbLgger.Controls.Add(this.LV);
-            this.tbLgger.Controls.Add(this.btnView);
-            this.tbLgger.Controls.Add(this.cboReportList);
-            this.tbLgger.Controls.Add(this.lbFileInterval);
-            this.tbLgger.Controls.Add(this.cboFileInterval);
-            this.tbLgger.Controls.Add(this.ckFileName);
-            this.tbLgger.Controls.Add(this.txtFileName);
-            this.tbLgger.Controls.Add(this.lbFileMode);
-            this.tbLgger.Controls.Add(this.cboFileMode);
-            this.tbLgger.Controls.Add(this.ckPause);
-            this.tbLgger.Controls.Add(this.ckLogToFile);
-            this.tbLgger.Controls.Add(this.ckErrorOnly);
-            this.tbLgger.Controls.Add(this.btnStop);
-            this.tbLgger.Controls.Add(this.btnStart);
-            this.tbLgger.Location = new System.Drawing.Point(4, 25);
-            this.tbLgger.Name = "tbLgger";
-            this.tbLgger.Size = new System.Drawing.Size(654, 371);
-            this.tbLgger.Text = "Data Logger";
+            this.tbLogger.Controls.Add(this.button1);
+            this.tbLogger.Controls.Add(this.LV);
+            this.tbLogger.Controls.Add(this.btnView);
+            this.tbLogger.Controls.Add(this.cboReportList);
+            this.tbLogger.Controls.Add(this.lbFileInterval);
+            this.tbLogger.Controls.Add(this.cboFileInterval);
+            this.tbLogger.Controls.Add(this.ckFileName);
+            this.tbLogger.Controls.Add(this.txtFileName);
+            this.tbLogger.Controls.Add(this.lbFileMode);
+            this.tbLogger.Controls.Add(this.cboFileMode);
+            this.tbLogger.Controls.Add(this.ckPause);
+            this.tbLogger.Controls.Add(this.ckLogToFile);
+            this.tbLogger.Controls.Add(this.ckErrorOnly);
+            this.tbLogger.Controls.Add(this.btnStop);
+            this.tbLogger.Controls.Add(this.btnStart);
+            this.tbLogger.Location = new System.Drawing.Point(4, 25);
+            this.tbLogger.Name = "tbLogger";
+            this.tbLogger.Size = new System.Drawing.Size(654, 371);
+            this.tbLogger.Text = "Data Logger";
 
             this.button1.Location = new System.Drawing.Point(572, 334);
             this.button1.Name = "button1";
@@ -698,7 +698,7 @@ namespace LANNOTRA
             this.Closing += new System.ComponentModel.CancelEventHandler(this.frm_Logger_Closing);
             this.tbDataLogger.ResumeLayout(false);
             this.tbEditPage.ResumeLayout(false);
-            this.tbLgger.ResumeLayout(false);
+            this.tbLogger.ResumeLayout(false);
             this.tbAbout.ResumeLayout(false);
             this.ResumeLayout(false);
         }
@@ -751,18 +751,18 @@ namespace LANNOTRA
                 if (portIOList != null)
                     portIOList.Clear();
             }
-            catch (Exception evt)
+            catch (Exception ex)
             { }
 
             SearchComportOption sOption = Utility.sOption;          
             short defaultPort = sOption.portNumber;
-            short BaudrateSel = 0;  
+            short portSel = 0;  
             foreach (string portName in System.IO.Ports.SerialPort.GetPortNames())
             {
                 this.cboClientPort.Items.Add(portName);                
             }
 
-            // BaudrateSel first holds the index of the interface on the default port. It is then
+            // portSel first holds the index of the interface on the default port. It is then
             // reused as the cboComport index of the port shown in cboClientPort.
             if(IOAPI.InterfaceContainer.Count > 0)
             {                
@@ -783,11 +783,11 @@ namespace LANNOTRA
                             }
                             clientIndex++;
                         }
-                        BaudrateSel = (short)idx;
+                        portSel = (short)idx;
                     }
                     idx++;
                 }
-                LoadClientIOList(BaudrateSel);
+                LoadClientIOList(portSel);
             }
             int comNo = 0;
             foreach (string portName in System.IO.Ports.SerialPort.GetPortNames())
@@ -795,11 +795,11 @@ namespace LANNOTRA
                 this.cboComport.Items.Add(portName);
                 if (portName == this.cboClientPort.Text)
                 {
-                    BaudrateSel = (short)comNo;
+                    portSel = (short)comNo;
                 }
                 comNo++;
             }
-            this.cboComport.SelectedIndex = BaudrateSel;            
+            this.cboComport.SelectedIndex = portSel;            
 
             this.cboProtocol.SelectedIndex = 0;
             this.cboFormat.SelectedIndex = 0;
@@ -1056,13 +1056,13 @@ namespace LANNOTRA
             if(idx != -1)
             {
                 LogPattern logPtn = loggerList[idx];
-                int fmtIndex = -1;
+                int portIndex = -1;
                 foreach (string portName in this.cboComport.Items)
                 {
-                    fmtIndex++;
+                    portIndex++;
                     if ("COM" + logPtn.io.usePort.ToString() == portName)
                     {
-                        this.cboComport.SelectedIndex = fmtIndex;
+                        this.cboComport.SelectedIndex = portIndex;
                     }
                 }                
                 if (this.cboComport.Items.IndexOf("COM" + logPtn.io.usePort.ToString()) == -1)
@@ -1105,28 +1105,28 @@ namespace LANNOTRA
 
                 // A timeout not in timeoutArr falls back to the first entry (100 ms); a span not
                 // in spanArr does the same below.
-                bool defaultSel = false;
+                bool found = false;
                 for (int i = 0; i < timeoutArr.Length; i++)
                 {
                     if (logPtn.io.useTimeout == timeoutArr[i])
                     {
-                        defaultSel = true;
+                        found = true;
                         this.cboTimeout.SelectedIndex = i;                            
                     }
                 }
-                if(!defaultSel)
+                if(!found)
                     this.cboTimeout.SelectedIndex = 0;
 
-                defaultSel = false;
+                found = false;
                 for (int i = 0; i < spanArr.Length; i++)
                 {
                     if (logPtn.nextCmdTicks == spanArr[i])
                     {
-                        defaultSel = true;
+                        found = true;
                         this.cboSpan.SelectedIndex = i;
                     }
                 }
-                if (!defaultSel)
+                if (!found)
                     this.cboSpan.SelectedIndex = 0;                
 
                 this.txtSendCmd.Text = logPtn.cmdPtn.cmd;
@@ -1178,9 +1178,9 @@ namespace LANNOTRA
                             (byte)logPtn.io.useStopBit);
                         this.sbar.Text = "Open COM Port " + logPtn.io.usePort.ToString() + " OK";
                     }
-                    catch (IOException ioEvent)
+                    catch (IOException ioEx)
                     {
-                        MessageBox.Show("Open COM Port error code =" + retCode.ToString() + " ;" + ioEvent.Message, "Error");
+                        MessageBox.Show("Open COM Port error code =" + retCode.ToString() + " ;" + ioEx.Message, "Error");
                         failFlag = true;
                     }
                 }
@@ -1221,7 +1221,7 @@ namespace LANNOTRA
             bool isRspExpect = false;            
             string filepath = string.Empty;
             
-            int logedListIndex = this.cboReportList.Items.Count - 1;
+            int loggedListIndex = this.cboReportList.Items.Count - 1;
             string appPath = FileUtil.GetAppPath() + "log_report\\";
             string logHeader = "Time,Command Index,COM,Command,Response Data,Compared Data,Response Time,Compare Mode,Result,Send Count,Compared Error Count,Timeout Count";
 
@@ -1281,7 +1281,7 @@ namespace LANNOTRA
                             + DateTime.Now.Second.ToString() + ":" + DateTime.Now.Millisecond.ToString();
                         string logStr = string.Empty;                        
 
-                        string[] stste = new string[6];
+                        string[] cells = new string[6];
                         ptn = loggerList[i];
 
                         logStr += dateTime + ",";
@@ -1306,12 +1306,12 @@ namespace LANNOTRA
                                 // Baud rate and format are set again before every send because
                                 // commands in the list may share a port with different settings.
                                 IOAPI.uart_ChangeBaudrate(ptn.io.usePort, baud[ptn.io.useBaudrate]);
-                                stste[0] = "COM" + ptn.io.usePort.ToString();
-                                logStr += stste[0] + ",";
+                                cells[0] = "COM" + ptn.io.usePort.ToString();
+                                logStr += cells[0] + ",";
                                 IOAPI.uart_ChangeFormat(ptn.io.usePort, (byte)ptn.io.useDataBit, (byte)ptn.io.useParity, (byte)ptn.io.useStopBit);
-                                stste[1] = ptn.cmdPtn.cmd;
-                                logStr += stste[1] + ",";
-                                stste[3] = ptn.comparedStr;
+                                cells[1] = ptn.cmdPtn.cmd;
+                                logStr += cells[1] + ",";
+                                cells[3] = ptn.comparedStr;
                                 // errType values: 0 reply as expected, 1 compare mismatch, 2
                                 // timeout. "Log Error Only" writes only lines where this is not 0.
                                 ptn.errType = 0;
@@ -1333,13 +1333,13 @@ namespace LANNOTRA
                                     {
                                         sendBytes = Modbus.ModbusStrToByte(ptn.cmdPtn.originalCmd);
                                     }
-                                    catch (Exception ModbusException)
+                                    catch (Exception formatEx)
                                     {
                                         // A Modbus command string that cannot be turned into bytes
                                         // stops the run at once, as Stop does, and the log file is
                                         // closed here. The report list update at the end of this
                                         // method is not reached.
-                                        EventCenter.Raise("Command String Format Error", ModbusException.Message);
+                                        EventCenter.Raise("Command String Format Error", formatEx.Message);
                                         this.btnStop_Click(this, EventArgs.Empty);
                                         if (!fileClosed)
                                         {
@@ -1367,9 +1367,9 @@ namespace LANNOTRA
                                 // errorCnt, and the result column shows False.
                                 if (ErrCode != (short)ModuleConstant.ErrorBit.IOTimeout)
                                 {
-                                    stste[2] = response;
-                                    logStr += stste[2]+",";
-                                    logStr += stste[3] + ",";
+                                    cells[2] = response;
+                                    logStr += cells[2]+",";
+                                    logStr += cells[3] + ",";
                                     // compareMode matches the cboCmpMode order: 0 full match, 1
                                     // length, 2 partial, any other value (3) no compare, which
                                     // always counts as a pass.
@@ -1423,16 +1423,16 @@ namespace LANNOTRA
                                 {
                                     ptn.errType = 2;
                                     ptn.timeoutCnt = ptn.timeoutCnt + 1;
-                                    stste[2] = "Timeout Error";
+                                    cells[2] = "Timeout Error";
                                     logStr +="Timeout Error,";
-                                    logStr += stste[3] + ",";
+                                    logStr += cells[3] + ",";
                                     isRspExpect = false;
                                 }
                                 
                                 // Response time counts from preTicks, taken just before the loop,
                                 // so it includes the baud and format changes and the slot switch.
-                                stste[4] = (ht.Value - ptn.preTicks).ToString();
-                                logStr += stste[4] + ",";
+                                cells[4] = (ht.Value - ptn.preTicks).ToString();
+                                logStr += cells[4] + ",";
                                 if(ptn.compareMode ==0)
                                     logStr += "Full Match,";
                                 else if(ptn.compareMode == 1)
@@ -1441,8 +1441,8 @@ namespace LANNOTRA
                                     logStr += "Partial Match,";
                                 else
                                     logStr += "No Compared,";
-                                stste[5] = isRspExpect.ToString();
-                                logStr += stste[5] + ",";
+                                cells[5] = isRspExpect.ToString();
+                                logStr += cells[5] + ",";
                                 // The first send of command i creates row i. Rows line up with
                                 // command indices only because LV is cleared in btnStart_Click and
                                 // every command gets its first send during the first pass, in list
@@ -1450,22 +1450,22 @@ namespace LANNOTRA
                                 if (ptn.sendLoopCnt == 1)
                                 {
                                     ListViewItem item = new ListViewItem();
-                                    item.Text = stste[0];
+                                    item.Text = cells[0];
                                     this.LV.Items.Add(item);
                                     ListViewItem.ListViewSubItem subItem = new ListViewItem.ListViewSubItem();
-                                    subItem.Text = stste[1];
+                                    subItem.Text = cells[1];
                                     this.LV.Items[i].SubItems.Add(subItem);
                                     subItem = new ListViewItem.ListViewSubItem();
-                                    subItem.Text = stste[2];
+                                    subItem.Text = cells[2];
                                     this.LV.Items[i].SubItems.Add(subItem);
                                     subItem = new ListViewItem.ListViewSubItem();
-                                    subItem.Text = stste[3];
+                                    subItem.Text = cells[3];
                                     this.LV.Items[i].SubItems.Add(subItem);
                                     subItem = new ListViewItem.ListViewSubItem();
-                                    subItem.Text = stste[4];
+                                    subItem.Text = cells[4];
                                     this.LV.Items[i].SubItems.Add(subItem);
                                     subItem = new ListViewItem.ListViewSubItem();
-                                    subItem.Text = stste[5];
+                                    subItem.Text = cells[5];
                                     this.LV.Items[i].SubItems.Add(subItem);
                                     subItem = new ListViewItem.ListViewSubItem();
                                     subItem.Text = ptn.sendLoopCnt.ToString();
@@ -1486,9 +1486,9 @@ namespace LANNOTRA
                                     // Sub-item positions: 0 COM, 1 command, 2 response, 3 compared
                                     // data, 4 response time, 5 result, 6 sent, 7 error, 8 timeout.
                                     // Only the changing columns are rewritten.
-                                    this.LV.Items[i].SubItems[2].Text = stste[2];
-                                    this.LV.Items[i].SubItems[4].Text = stste[4];
-                                    this.LV.Items[i].SubItems[5].Text = stste[5];
+                                    this.LV.Items[i].SubItems[2].Text = cells[2];
+                                    this.LV.Items[i].SubItems[4].Text = cells[4];
+                                    this.LV.Items[i].SubItems[5].Text = cells[5];
                                     this.LV.Items[i].SubItems[6].Text = ptn.sendLoopCnt.ToString();
                                     logStr += ptn.sendLoopCnt.ToString() + ",";
                                     this.LV.Items[i].SubItems[7].Text = ptn.errorCnt.ToString();
@@ -1505,8 +1505,8 @@ namespace LANNOTRA
                                     if (this.fPattern.fileStamp != timeFlag)
                                     {
                                         this.cboReportList.Items.Add(this.fPattern.fileName + this.fPattern.fileStamp);
-                                        logedListIndex++;
-                                        this.cboReportList.SelectedIndex = logedListIndex;
+                                        loggedListIndex++;
+                                        this.cboReportList.SelectedIndex = loggedListIndex;
                                         this.fPattern.fileStamp = timeFlag;
                                         // The old writer is flushed and closed before a new one
                                         // opens on the new name.
@@ -1558,8 +1558,8 @@ namespace LANNOTRA
             if (this.cboReportList.Text != fPattern.fileName + fPattern.fileStamp)
             {
                 this.cboReportList.Items.Add(fPattern.fileName + fPattern.fileStamp);
-                logedListIndex++;
-                this.cboReportList.SelectedIndex = logedListIndex;
+                loggedListIndex++;
+                this.cboReportList.SelectedIndex = loggedListIndex;
             }
             if (!fileClosed)
             {
@@ -1602,7 +1602,7 @@ namespace LANNOTRA
             {
                 EventCenter.doConfigEvent -= new EventCenter.ConfigEventHandler(OnConfigEvent);
                 EventCenter.ExceptionEvent -= new EventCenter.ExceptionHandler(OnExceptionMessage);
-                EventCenter.SearchingEvent -= new EventCenter.SearchingProgressHandler(OnSearchChagneEvent);
+                EventCenter.SearchingEvent -= new EventCenter.SearchingProgressHandler(OnSearchChangeEvent);
                 EventCenter.FindIOEvent -= new EventCenter.IOFoundEventHandler(OnSearchEvent);                
                 if (loggerList.Count > 0)
                 {
@@ -1612,7 +1612,7 @@ namespace LANNOTRA
                     }
                 }
             }
-            catch (Exception evt)
+            catch (Exception ex)
             {
                 runFlag = false;
             }  
@@ -1699,14 +1699,14 @@ namespace LANNOTRA
         /// </summary>
         private void btnLoad_Click(object sender, EventArgs e)
         {
-            OpenFileDialog openFileDialog1 = new OpenFileDialog();
-            openFileDialog1.InitialDirectory = FileUtil.GetAppPath() + "cmd_config\\";
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.InitialDirectory = FileUtil.GetAppPath() + "cmd_config\\";
             string appPath = FileUtil.GetAppPath() + "cmd_config\\";            
             FileUtil.MKDir(appPath);              
             
-            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
-                string[] path = openFileDialog1.FileName.Split('\\', '/');
+                string[] path = openFileDialog.FileName.Split('\\', '/');
                 configFile = path[path.Length - 1];
                 // Only the text before the first dot is kept, and the file read is always that
                 // name plus ".csv".
@@ -1888,9 +1888,9 @@ namespace LANNOTRA
                     CIO io = portIOList[this.lstID.SelectedIndex];
                     this.UpdateFunction(io);
                 }
-                catch (Exception evt)
+                catch (Exception ex)
                 {
-                    Console.WriteLine(evt.Message + "  ioCnt ={0}, index ={1}", portIOList.Count, this.lstID.SelectedIndex);
+                    Console.WriteLine(ex.Message + "  ioCnt ={0}, index ={1}", portIOList.Count, this.lstID.SelectedIndex);
                 }
             }
         }
@@ -1940,16 +1940,16 @@ namespace LANNOTRA
                 this.cboChecksum.SelectedIndex = (int)io.useChecksum;
             }
             this.cboBaudrate.SelectedIndex = 10 - io.useBaudrate;
-            bool defaultSel = false;
+            bool found = false;
             for (int i = 0; i < timeoutArr.Length; i++)
             {
                 if (io.useTimeout == timeoutArr[i])
                 {
-                    defaultSel = true;
+                    found = true;
                     this.cboTimeout.SelectedIndex = i;
                 }
             }
-            if (!defaultSel)
+            if (!found)
                 this.cboTimeout.SelectedIndex = 0;
             if (io.slotLocate == -1)
                 this.UpdateCboAddress((short)ModuleConstant.ExpandMode.Local, (short)io.netAddress, false);
@@ -2291,7 +2291,7 @@ namespace LANNOTRA
         /// The parity index follows the search options in the same order as cboFormat: N81, N82,
         /// even, odd.
         /// </summary>
-        private void OnSearchChagneEvent(CIO io)
+        private void OnSearchChangeEvent(CIO io)
         {
             if (searchFlag)
             {
@@ -2408,42 +2408,42 @@ namespace LANNOTRA
         {
             if (this.cboReportList.Items.Count > 0)
             {
-                string logList = (string)this.cboReportList.Items[this.cboReportList.SelectedIndex];
+                string logFile = (string)this.cboReportList.Items[this.cboReportList.SelectedIndex];
                 this.LV.Items.Clear();
-                Log reportLog = new Log(reportPath, logList);
+                Log reportLog = new Log(reportPath, logFile);
                 List<string> dataList = reportLog.ReadAll(-1, ',', 0, true);
                 dataList.RemoveAt(0);
-                string[] state;
+                string[] field;
                 int index = 0;
-                foreach (string fieldX in dataList)
+                foreach (string dataLine in dataList)
                 {
-                    state = fieldX.Split(',');
+                    field = dataLine.Split(',');
                     ListViewItem item = new ListViewItem();
-                    item.Text = state[2];
+                    item.Text = field[2];
                     this.LV.Items.Add(item);
                     ListViewItem.ListViewSubItem subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[3];
+                    subItem.Text = field[3];
                     this.LV.Items[index].SubItems.Add(subItem);
                     subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[4];
+                    subItem.Text = field[4];
                     this.LV.Items[index].SubItems.Add(subItem);
                     subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[5];
+                    subItem.Text = field[5];
                     this.LV.Items[index].SubItems.Add(subItem);
                     subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[6];
+                    subItem.Text = field[6];
                     this.LV.Items[index].SubItems.Add(subItem);
                     subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[8];
+                    subItem.Text = field[8];
                     this.LV.Items[index].SubItems.Add(subItem);
                     subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[9];
+                    subItem.Text = field[9];
                     this.LV.Items[index].SubItems.Add(subItem);
                     subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[10];
+                    subItem.Text = field[10];
                     this.LV.Items[index].SubItems.Add(subItem);
                     subItem = new ListViewItem.ListViewSubItem();
-                    subItem.Text = state[11];
+                    subItem.Text = field[11];
                     this.LV.Items[index].SubItems.Add(subItem);
                     index++;                    
                 }
