@@ -754,8 +754,7 @@ namespace LANNOTRA
             catch (Exception ex)
             { }
 
-            SearchComportOption sOption = Utility.sOption;          
-            short defaultPort = sOption.portNumber;
+            short defaultPort = Utility.sOption.portNumber;
             short portSel = 0;  
             foreach (string portName in System.IO.Ports.SerialPort.GetPortNames())
             {
@@ -1091,17 +1090,17 @@ namespace LANNOTRA
                     this.cboFormat.SelectedIndex = 3;
                 else
                     this.cboFormat.SelectedIndex = 0; 
-                this.cboChecksum.SelectedIndex = (int)logPtn.io.useChecksum;
+                this.cboChecksum.SelectedIndex = logPtn.io.useChecksum;
                 // Inverse of the code = 10 - index mapping used when a command is stored.
                 this.cboBaudrate.SelectedIndex = 10 - logPtn.io.useBaudrate;
                 // Commands with slot -1, or on a module with ru87K set, are shown by network
                 // address; the rest by slot.
                 if (logPtn.io.slotLocate == -1)
-                    this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Local, (int)logPtn.io.netAddress, false);
+                    this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Local, logPtn.io.netAddress, false);
                 else if (logPtn.io.module.ru87K != false)
-                    this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Local, (int)logPtn.io.netAddress, false);
+                    this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Local, logPtn.io.netAddress, false);
                 else
-                    this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Backplane, (int)logPtn.io.slotLocate, false);
+                    this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Backplane, logPtn.io.slotLocate, false);
 
                 // A timeout not in timeoutArr falls back to the first entry (100 ms); a span not
                 // in spanArr does the same below.
@@ -1222,7 +1221,6 @@ namespace LANNOTRA
             string filepath = string.Empty;
             
             int loggedListIndex = this.cboReportList.Items.Count - 1;
-            string appPath = FileUtil.GetAppPath() + "log_report\\";
             string logHeader = "Time,Command Index,COM,Command,Response Data,Compared Data,Response Time,Compare Mode,Result,Send Count,Compared Error Count,Timeout Count";
 
             // The stamp is month_day_hour with no zero padding, so hour 9 gives "_9.csv". It is
@@ -1230,7 +1228,7 @@ namespace LANNOTRA
             fPattern.fileStamp = DateTime.Now.Month.ToString() + "_" + DateTime.Now.Day.ToString() + "_" + DateTime.Now.Hour.ToString() + ".csv";
             if (this.ckLogToFile.Checked)
             {
-                filepath = FileUtil.GetAppPath() + "log_report\\" + fPattern.fileName + fPattern.fileStamp;
+                filepath = reportPath + fPattern.fileName + fPattern.fileStamp;
                 // saveMode 0 is Overwrite (append false); 1 is Append. Either way the header line
                 // is written on open.
                 if (fPattern.saveMode == 0)
@@ -1356,7 +1354,7 @@ namespace LANNOTRA
                                     // data shows up next to the error. Other error codes are shown
                                     // as their text from Var.ErrorCodeStr.
                                     if (ErrCode == 0 || ErrCode == (short)ModuleConstant.ErrorBit.ChecksumFail)
-                                        ptn.cmdPtn.rec = Modbus.ModbusByteToStr(recBytes, (int)RecDataLen);
+                                        ptn.cmdPtn.rec = Modbus.ModbusByteToStr(recBytes, RecDataLen);
                                     else
                                         ptn.cmdPtn.rec = Var.ErrorCodeStr[ErrCode];
                                     response = ptn.cmdPtn.rec;
@@ -1512,7 +1510,7 @@ namespace LANNOTRA
                                         // opens on the new name.
                                         this.fPattern.useLog.Flush();
                                         this.fPattern.useLog.Close();
-                                        filepath = appPath + fPattern.fileName + fPattern.fileStamp;
+                                        filepath = reportPath + fPattern.fileName + fPattern.fileStamp;
                                         if (this.fPattern.saveMode == 0)
                                         {
                                             this.fPattern.useLog = new System.IO.StreamWriter(filepath, false, System.Text.Encoding.Default);
@@ -1937,7 +1935,7 @@ namespace LANNOTRA
             else
             {
                 this.cboChecksum.Enabled = true;
-                this.cboChecksum.SelectedIndex = (int)io.useChecksum;
+                this.cboChecksum.SelectedIndex = io.useChecksum;
             }
             this.cboBaudrate.SelectedIndex = 10 - io.useBaudrate;
             bool found = false;
@@ -1952,11 +1950,11 @@ namespace LANNOTRA
             if (!found)
                 this.cboTimeout.SelectedIndex = 0;
             if (io.slotLocate == -1)
-                this.UpdateCboAddress((short)ModuleConstant.ExpandMode.Local, (short)io.netAddress, false);
+                this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Local, io.netAddress, false);
             else if (io.module.ru87K != false)
-                this.UpdateCboAddress((short)ModuleConstant.ExpandMode.Local, (short)io.netAddress, false);
+                this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Local, io.netAddress, false);
             else
-                this.UpdateCboAddress((short)ModuleConstant.ExpandMode.Backplane, (short)io.slotLocate, false);
+                this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Backplane, io.slotLocate, false);
 
             this.cboCmdSelector.Items.Clear();
 
@@ -2285,7 +2283,7 @@ namespace LANNOTRA
         {
             this.lstID.Enabled = true;            
             searchFlag = false;
-            Utility.CloseCom((int)p);
+            Utility.CloseCom(p);
         }       
         /// <summary>
         /// The parity index follows the search options in the same order as cboFormat: N81, N82,
