@@ -1371,7 +1371,7 @@ namespace LANNOTRA
                                     // compareMode matches the cboCmpMode order: 0 full match, 1
                                     // length, 2 partial, any other value (3) no compare, which
                                     // always counts as a pass.
-                                    if (ptn.compareMode == 0)
+                                    if (ptn.compareMode == (short)ModuleConstant.CompareMode.FullMatch)
                                     {
                                         if (response == ptn.comparedStr)
                                         {
@@ -1384,7 +1384,7 @@ namespace LANNOTRA
                                             isRspExpect = false;
                                         }
                                     }
-                                    else if (ptn.compareMode == 1)
+                                    else if (ptn.compareMode == (short)ModuleConstant.CompareMode.LengthMatch)
                                     {
                                         // In length mode comparedStr must hold a decimal integer.
                                         // Any other text counts as a mismatch.
@@ -1399,7 +1399,7 @@ namespace LANNOTRA
                                             isRspExpect = false;
                                         }
                                     }
-                                    else if (ptn.compareMode == 2)
+                                    else if (ptn.compareMode == (short)ModuleConstant.CompareMode.PartialMatch)
                                     {
                                         // An empty comparedStr always matches here, because
                                         // IndexOf of an empty string returns 0.
@@ -1431,11 +1431,11 @@ namespace LANNOTRA
                                 // so it includes the baud and format changes and the slot switch.
                                 cells[4] = (ht.Value - ptn.preTicks).ToString();
                                 logStr += cells[4] + ",";
-                                if(ptn.compareMode ==0)
+                                if(ptn.compareMode == (short)ModuleConstant.CompareMode.FullMatch)
                                     logStr += "Full Match,";
-                                else if(ptn.compareMode == 1)
+                                else if(ptn.compareMode == (short)ModuleConstant.CompareMode.LengthMatch)
                                     logStr += "String Length Match,";
-                                else if(ptn.compareMode == 2)
+                                else if(ptn.compareMode == (short)ModuleConstant.CompareMode.PartialMatch)
                                     logStr += "Partial Match,";
                                 else
                                     logStr += "No Compared,";
@@ -1832,11 +1832,11 @@ namespace LANNOTRA
 
             if (this.cboClientPort.Text == "COM" + backPlanePort.ToString())                
             {
-                this.UpdateCboAddress(0, 0, true);            
+                this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Backplane, 0, true);            
             }
             else
             {
-                this.UpdateCboAddress(1, 1, true);
+                this.UpdateCboAddress((int)ModuleConstant.ExpandMode.Local, 1, true);
             }
             if (this.cboClientPort.SelectedIndex != -1)
             {
